@@ -1,6 +1,5 @@
 using RentaZo.Common;
 using System.Windows.Forms;
-using RentaZo.DocConverters.PlainText;
 
 namespace RentaZo.DocConverters.XML
 {
