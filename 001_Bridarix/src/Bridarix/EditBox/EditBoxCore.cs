@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using RentaZo.Common.Doc;
 using RentaZo.Common;
-using RentaZo.Common.Locales;
-using RentaZo.Common.Generic;
 using Uniscribe;
 
 namespace Bridarix.EditBox

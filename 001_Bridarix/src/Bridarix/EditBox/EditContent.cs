@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections.Generic;
 using Uniscribe;
 using RentaZo.Common;
+using Attr = Uniscribe.Attr;
 
 namespace Bridarix.EditBox {
   /// <summary>

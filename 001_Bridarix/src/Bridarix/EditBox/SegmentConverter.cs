@@ -197,7 +197,7 @@ namespace Bridarix.EditBox
 				}
 			}
 			//betuformatok
-			Uniscribe.Attr[] cAttr = new Bridarix.EditBox.Uniscribe.Attr[s.Text.Length];
+			Uniscribe.Attr[] cAttr = new Uniscribe.Attr[s.Text.Length];
 			for (int i = 0; i != s.Text.Length; i++)
 			{
 				cAttr[i] = Uniscribe.Attr.Default();

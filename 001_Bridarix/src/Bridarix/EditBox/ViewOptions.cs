@@ -1,7 +1,6 @@
 using System.Drawing;
 using Uniscribe;
 using System.Windows.Forms;
-using RentaZo.Tokenization;
 
 namespace Bridarix.EditBox
 {
