@@ -447,6 +447,9 @@ namespace Bridarix.EditBox {
 			if (_core != null && _core.WndProc(ref m))
 				return;
 			base.WndProc(ref m);
+			// Mono's TextBoxBase paints itself in WM_PAINT and never raises OnPaint: draw after it.
+			if (m.Msg == (int)WM.WM_PAINT && Type.GetType("Mono.Runtime") != null)
+				using (System.Drawing.Graphics g = CreateGraphics()) OnPaint(new System.Windows.Forms.PaintEventArgs(g, ClientRectangle));
 		}
 		protected override System.Windows.Forms.Cursor DefaultCursor 
 		{

@@ -64,7 +64,7 @@ namespace Bridarix.EditBox {
       tags = new List<EbTag>();
 
       if (_tags != null)
-        tags = _tags.ConvertAll<EbTag>(delegate(InlineObject e) { return (EbTag)e; });
+        tags = _tags.ConvertAll<EbTag>(delegate(InlineObject e) { return (EbTag)e.Clone(); });
       for (int i = 0; i < _text.Length; i++)
       {
         if (_text[i] != ob)
