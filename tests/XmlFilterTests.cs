@@ -181,12 +181,16 @@ namespace Tests
 		[Fact]
 		public void LegacyConfigurationsAreImportedAndMigrated()
 		{
-			XMLFilterConfiguration legacy = XmlFilterConfiguration_v2.ConvertToLegacyFormat(sampleConfig("old"));
+			XmlFilterConfiguration_v2 orig = sampleConfig("old");
+			orig.OeName = "windows-1251";
+			XMLFilterConfiguration legacy = XmlFilterConfiguration_v2.ConvertToLegacyFormat(orig);
 			Assert.Equal("1.0", ((ImportedEntityCollection.Entity)legacy.iecImportedEntities.chars[0]).val);
-			assertSameAsSample(XmlFilterConfiguration_v2.Migrate(legacy), "old");
+			Assert.True(legacy.elHandled.getEntity(1).isTag() && legacy.elHandled.getEntity(1).getCod() == -2);
+			XmlFilterConfiguration_v2 back = XmlFilterConfiguration_v2.Migrate(legacy);
+			assertSameAsSample(back, "old");
+			Assert.Equal(EntityRepresentationType.RentaZoTag, back.GetEntity("co").Type);
+			Assert.Equal(1251, back.OutputEncodingKey);
 
-			// As the legacy files hold it, a tag entity has code -2.
-			legacy.elHandled.entities[1] = new XMLEntity("co", "", -2);
 			string mxbf = Path.Combine(configs, "old.mxbf");
 			using (Stream s = File.Create(mxbf))
 				new BinaryFormatter().Serialize(s, legacy);
@@ -242,6 +246,13 @@ namespace Tests
 			Assert.Equal(1, c.GetSameOccurenceCount("p", a, 3));
 			Assert.Equal("<note><p>a</p><p>b</p></note>", c.GetTagOccurence("p", a, 3));
 			Assert.Equal(0, c.GetTagOccurenceCount("q", a));
+
+			string l2 = Path.Combine(dir, "l2.xml");
+			File.WriteAllText(l2, "<?xml version=\"1.0\" encoding=\"ISO-8859-2\"?>\n<doc>\n<sor>H\u0171t\u0151 \u00e9s f\u0151t\u0151</sor>\n</doc>", Encoding.GetEncoding(28592));
+			c.AddSampleFile(new[] { l2 });
+			using (TaglistUpdateProcessForm f = new TaglistUpdateProcessForm(c))
+				Assert.Equal(DialogResult.OK, f.ShowDialog());
+			Assert.Equal("<sor>H\u0171t\u0151 \u00e9s f\u0151t\u0151</sor>", c.GetTagOccurence("sor", l2, 0));
 		}
 
 		[Fact]
@@ -285,6 +296,11 @@ namespace Tests
 			c.RemoveSupportedEntityGroup(XmlEntityGroupes.HTMLSymbol);
 			Assert.Equal(EntityRepresentationType.InlineTag, c.GetEntity("hearts").Type);
 			Assert.Equal(2, c.GetEntityCount(0x2192));
+
+			c = new XmlFilterConfiguration_v2();
+			c.RemoveSupportedEntityGroup(XmlEntityGroupes.XMLPredefined);
+			c.AddSupportedEntityGroup(XmlEntityGroupes.HTMLSpecial);
+			Assert.Equal(0x26, c.GetEntity("amp").Character);
 		}
 
 		[Theory]
@@ -372,6 +388,8 @@ namespace Tests
 			Assert.Equal("iso-8859-1", c.OeName);
 			c.OeName = "iso-8859-2";
 			Assert.Equal(28592, c.OutputEncodingKey);
+			c.OeName = "windows-1251";
+			Assert.Equal("windows-1251", c.OeName);
 			c.OeName = null;
 			Assert.Equal("utf-8", c.OeName);
 		}
@@ -465,7 +483,7 @@ namespace Tests
 			Assert.True(s.IsStructuralContent);
 			s.PushInlineWSHandling("i", WSHandlingType.Normalize);
 			s.PushInlineWSHandling("j", WSHandlingType.Inherit);
-			Assert.Equal(WSHandlingType.Preserve, s.WSHandlingType);
+			Assert.Equal(WSHandlingType.Normalize, s.WSHandlingType);
 			Assert.False(s.IsStructuralContent);
 			s.PopInlineWSHandling("j");
 			Assert.Equal(WSHandlingType.Normalize, s.WSHandlingType);
@@ -526,7 +544,7 @@ namespace Tests
 			s.Push("b", 2, 1, WSHandlingType.Inherit, false);
 			s.AddCommentForContentAndSibling("c2");
 			s.AddCommentForContent("c3");
-			Assert.Equal("c1" + nl + "c2" + nl + "c2" + nl + "c3" + nl, s.Comment);
+			Assert.Equal("c1" + nl + "c2" + nl + "c3" + nl, s.Comment);
 			s.Pop();
 			Assert.Equal("c1" + nl + "c2" + nl, s.Comment);
 			s.Pop();
@@ -559,6 +577,7 @@ namespace Tests
 			Assert.False(l.CheckConsistency());
 			XMLEntityList bad = l.GetInconsistentEntities();
 			Assert.Equal(new[] { "five", "five2" }, Enumerable.Range(0, bad.getCount()).Select(i => bad.getEntity(i).getName()));
+			Assert.Equal("5", bad.getEntity(1).getCharValue());
 			Assert.Equal(5, l.getEntity("five"));
 			Assert.Equal(-1, l.getEntity("nosuch"));
 		}

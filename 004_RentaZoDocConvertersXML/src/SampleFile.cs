@@ -21,6 +21,10 @@ namespace RentaZo.DocConverters.XML
 
 		private string path;
 		private int encodingKey;
+		/// <summary>
+		/// The encoding the last reading found (declared or detected), for the occurrence text.
+		/// </summary>
+		private Encoding readEncoding;
 		private XmlTagList_v2 tags = new XmlTagList_v2();
 		private List<string> entities = new List<string>();
 
@@ -96,6 +100,7 @@ namespace RentaZo.DocConverters.XML
 					long reported = 0;
 					while (xtr.Read())
 					{
+						readEncoding = xtr.Encoding;
 						// The innermost open element: the parent of a new tag, or the element an end tag closes.
 						OpenElement top = open.Count > 0 ? open[open.Count - 1] : null;
 						switch (xtr.NodeType)
@@ -225,7 +230,7 @@ namespace RentaZo.DocConverters.XML
 			int begin = tag.GetOccurenceStart(idx);
 			int end = tag.GetSameOccurenceCount(idx) == 0 ? Math.Max(begin, tag.GetOccurenceEnd(idx)) : begin;
 			StringBuilder ret = new StringBuilder();
-			using (StreamReader sr = encodingKey == XmlFilterConfiguration_v2.SameAsOriginalEncodingKey ? new StreamReader(path, true)
+			using (StreamReader sr = encodingKey == XmlFilterConfiguration_v2.SameAsOriginalEncodingKey ? new StreamReader(path, readEncoding ?? Encoding.UTF8, true)
 				: new StreamReader(path, Encoding.GetEncoding(encodingKey)))
 			{
 				string text;

@@ -105,12 +105,8 @@ namespace RentaZo.DocConverters.XML
       switch(type)
       {
         case WSHandlingType.Inherit:
-          // With no inline entry yet, WSHandling falls back to the structural setting, so both
-          // branches give the structural value.
-          if (inlineWSStack.Count == 0)
-            newentry.type = WSHandling;
-          else
-            newentry.type = structuralWSHandling;
+          // WSHandling is the innermost inline entry, or the structural setting when there is none.
+          newentry.type = WSHandling;
           break;
         case WSHandlingType.Preserve:
         case WSHandlingType.Normalize:
@@ -432,11 +428,8 @@ namespace RentaZo.DocConverters.XML
         return;
       }
 
-      // Comment joins every entry's comment, so text placed on both the top and its parent shows
-      // up twice.
-      if (!string.IsNullOrEmpty(stack[stack.Count - 1].Comment))
-        stack[stack.Count - 1].Comment += Environment.NewLine;
-      stack[stack.Count - 1].Comment += comment;
+      // Comment joins every entry's comment, so the parent's alone shows once for the content
+      // and once for the siblings.
       if (!string.IsNullOrEmpty(stack[stack.Count - 2].Comment))
         stack[stack.Count - 2].Comment += Environment.NewLine;
       stack[stack.Count - 2].Comment += comment;

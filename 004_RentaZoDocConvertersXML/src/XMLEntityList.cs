@@ -121,9 +121,7 @@ namespace RentaZo.DocConverters.XML
         XMLEntity xml = o as XMLEntity;
         if (inconsisCod.Contains(xml.cod) && (xml.cod >= 0))
         {
-          // The name goes in as the char value too, so the result does not carry the original char
-          // values.
-          inconsist.addEntity(xml.name, xml.name, xml.cod);
+          inconsist.addEntity(xml.name, xml.charvalue, xml.cod);
         }
       }
 

@@ -1213,8 +1213,9 @@ namespace RentaZo.DocConverters.XML
 				meu.cod = neu.Character;
 				meu.name = neu.Name;
 				// Any representation other than Character, RentaZoTag or InlineTag alike, is
-				// flagged as a tag in the legacy format.
+				// flagged as a tag in the legacy format: code -2 and no character.
 				meu.tag = neu.Type != EntityRepresentationType.Character;
+				if (meu.tag) { meu.cod = -2; meu.charvalue = ""; }
 				eul.Add(meu);
 			}
 			migrated.elHandled = new XMLEntityList();
@@ -2095,8 +2096,8 @@ namespace RentaZo.DocConverters.XML
 		{
 			get
 			{
-				if (outputEncodingKey == SameAsOriginalEncodingKey) return Encoding.GetEncoding(inputEncodingKey).BodyName;
-				return Encoding.GetEncoding(outputEncodingKey).BodyName;
+				if (outputEncodingKey == SameAsOriginalEncodingKey) return Encoding.GetEncoding(inputEncodingKey).WebName;
+				return Encoding.GetEncoding(outputEncodingKey).WebName;
 			}
 			set
 			{
