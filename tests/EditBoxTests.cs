@@ -280,6 +280,15 @@ namespace Tests
 				h.Keys("Delete");
 				Assert.Equal("plain teUxt", box.Content.Text);
 				Assert.Empty(box.Content.Tags);
+
+				// A letter typed after a tag takes the format of the plain character before the tag.
+				Segment s = new Segment { Text = "Bold text", CharFormats = new CharFormat[] { format(0, 4, CharFormatType.Bold) } };
+				s.AddTag(new ITag { Name = "t", Type = ITagType.Empty, pos = 5 });
+				box.SetContent(SegmentConverter.Segment2Content(s), false);
+				box.SetCaret(6);
+				h.Type("a");
+				Assert.Equal("Bold \ufffcatext", box.Content.Text);
+				Assert.False(box.Content.Attrs[6].bold);
 			}
 		}
 
@@ -452,9 +461,17 @@ namespace Tests
 				box.CaretDocumentEnd();
 				h.Type("x");
 				Assert.False(box.AllItemsSpellChecked);
+				complete = 0;
 				box.SpellcheckRemainingItems();
 				Assert.Contains("worldx", speller.Asked);
 				Assert.True(box.AllItemsSpellChecked);
+				Assert.Equal(1, complete);
+
+				// A provider answering at once: the event comes from SetContent itself.
+				complete = 0;
+				box.SetContent(EditBoxHost.Text("Ths is a tset"), false);
+				Assert.True(box.AllItemsSpellChecked && box.Content.Attrs[0].curly);
+				Assert.Equal(1, complete);
 			}
 		}
 
@@ -500,6 +517,11 @@ namespace Tests
 				int[] ink = h.Ink();
 				Assert.Contains(ink.Skip(border).Take(line), n => n > 0);
 				Assert.All(ink.Skip(border + line), n => Assert.Equal(0, n));
+				// The painter's debug options draw their marks.
+				box.SetOption("ShowWordStops", true);
+				Assert.NotEqual(ink, h.Ink());
+				box.SetOption("ShowWordStops", false);
+				Assert.Equal(ink, h.Ink());
 
 				string words = string.Concat(Enumerable.Repeat("word ", 12)).Trim();
 				box.SetContent(EditBoxHost.Text(words), false);

@@ -651,8 +651,20 @@ namespace Uniscribe
 		}
 
 		/// <summary>
+		/// Fills (or frames) r with a brush of the colour, kept in brushes for the caller to delete.
+		/// </summary>
+		static void _PaintRect(IntPtr hdc, Dictionary<Color, IntPtr> brushes, Color color, Rectangle r, bool frame)
+		{
+			if (!brushes.ContainsKey(color)) brushes[color] = Gdi32.CreateSolidBrush(ColorTranslator.ToWin32(color));
+			RECT rc = new RECT(r);
+			if (frame) Gdi32.FrameRect(hdc, ref rc, brushes[color]);
+			else Gdi32.FillRect(hdc, ref rc, brushes[color]);
+		}
+
+		/// <summary>
 		/// Fills the selected characters with the selection colour and the highlighted ones with
-		/// their first layer's colour; the selected rectangles are added to selEmbedRect.
+		/// their first layer's colour; the selected rectangles are added to selEmbedRect. The
+		/// painter's debug options mark the parts and characters.
 		/// </summary>
 		public void PaintItemBackground(IntPtr hdc, bool gRTL, EditBoxOptions options, ref Rectangle selEmbedRect)
 		{
@@ -668,17 +680,32 @@ namespace Uniscribe
 					while (!sel && !_attrs[c].Bit(Uniscribe.Attr.Bits.Highlight1 + layer)) layer++;
 					Color color = options.GetColor(sel ? EditBoxColors.SelBackground : EditBoxColors.Highlight1 + layer);
 					Rectangle r = _CharRect(p, c);
-					if (!brushes.ContainsKey(color)) brushes[color] = Gdi32.CreateSolidBrush(ColorTranslator.ToWin32(color));
-					RECT rc = new RECT(r);
-					Gdi32.FillRect(hdc, ref rc, brushes[color]);
+					_PaintRect(hdc, brushes, color, r, false);
 					if (sel) selEmbedRect = selEmbedRect.IsEmpty ? r : Rectangle.Union(selEmbedRect, r);
 				}
-				if (options.ShowItemRectangles)
+				Rectangle pr = new Rectangle(p.X, p.Y, p.Width, p.Height);
+				if (options.ShowItemRectangles) _PaintRect(hdc, brushes, options.GetColor(EditBoxColors.Text), pr, true);
+				if (options.ShowRTLItems && RTL) _PaintRect(hdc, brushes, options.GetColor(EditBoxColors.Highlight2), Rectangle.Inflate(pr, -1, -1), true);
+				// One small square for each bidi level above zero, and one more.
+				for (int l = 0; options.ShowBIDILevels && l <= BIDI; l++)
+					_PaintRect(hdc, brushes, options.GetColor(EditBoxColors.Highlight4), new Rectangle(p.X + 1 + 3 * l, p.Y + 1, 2, 2), false);
+				for (int c = _partStart[k]; c < _partEnd[k]; c++)
 				{
-					Color color = options.GetColor(EditBoxColors.Text);
-					if (!brushes.ContainsKey(color)) brushes[color] = Gdi32.CreateSolidBrush(ColorTranslator.ToWin32(color));
-					RECT rc = new RECT(p.X, p.Y, p.X + p.Width, p.Y + p.Height);
-					Gdi32.FrameRect(hdc, ref rc, brushes[color]);
+					Rectangle r = _CharRect(p, c);
+					// Marks at a character stand at its leading edge.
+					int x = RTL ? r.Right - 1 : r.Left;
+					if (options.ShowUnicodeWS && Whitespace(c) && _text[c] != ' ')
+						_PaintRect(hdc, brushes, options.GetColor(EditBoxColors.Highlight1), r, true);
+					if (options.ShowWordBreaks && _logAttrs[c].fSoftBreak)
+						_PaintRect(hdc, brushes, options.GetColor(EditBoxColors.Highlight3), new Rectangle(x, r.Y, 1, r.Height), false);
+					if (options.ShowOriginalItemStarts && _attrs[c].itemStart)
+						_PaintRect(hdc, brushes, options.GetColor(EditBoxColors.ITagBorder), new Rectangle(x, r.Y, 2, r.Height / 2), false);
+					if (options.ShowCharStops && CharStop(c))
+						_PaintRect(hdc, brushes, options.GetColor(EditBoxColors.Text), new Rectangle(x, r.Bottom - 2, 1, 2), false);
+					if (options.ShowWordStops && WordStop(c))
+						_PaintRect(hdc, brushes, options.GetColor(EditBoxColors.SegPartText), new Rectangle(x, r.Bottom - 4, 1, 4), false);
+					if (options.ShowCJKBreak && _attrs[c].fCJKBreak)
+						_PaintRect(hdc, brushes, options.GetColor(EditBoxColors.SpecialITagBorder), new Rectangle(x, r.Y, 1, 3), false);
 				}
 			}
 			foreach (IntPtr brush in brushes.Values) Gdi32.DeleteObject(brush);

@@ -1401,8 +1401,8 @@ namespace Uniscribe {
                     this._waitForResult[item._ID] = item;
                 }
             }
-            this.AnalyzeSpelling(list.ToArray());
             this._toBeAnalyzed.Clear();
+            this.AnalyzeSpelling(list.ToArray());
         }
 
         /// <summary>
@@ -1420,9 +1420,9 @@ namespace Uniscribe {
                 list.Add(new SpellingItem(item._ID, item.Text));
                 this._waitForResult[item._ID] = item;
             }
-            this.AnalyzeSpelling(list.ToArray());
             this._toBeAnalyzed.Clear();
             this._waitForCaret.Clear();
+            this.AnalyzeSpelling(list.ToArray());
         }
 
         /// <summary>

@@ -157,7 +157,7 @@ namespace Bridarix.EditBox {
           _text.Insert(_tags[i].Pos, ob);
           Attr a = Attr.Default();
           if (_attrs.Count>0)
-            a.font = i != 0 ? _attrs[i - 1].font : _attrs[0].font;          
+            a.font = _tags[i].Pos != 0 ? _attrs[_tags[i].Pos - 1].font : _attrs[0].font;          
           _attrs.Insert(_tags[i].Pos, a);
           for (int j = 0; j < _tags.Count; ++j) {
             if (j != i && _tags[j].Pos >= _tags[i].Pos)
