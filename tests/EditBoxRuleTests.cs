@@ -107,6 +107,14 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void StrongDirectionCoversWholeBlocksAndTheLastCodeUnit()
+		{
+			CharacterInfo info = CharacterInfo.Instance;
+			Assert.True(info.IsBiDiStrong('\u4e2d') && info.IsBiDiStrong('\u3500') && info.IsBiDiStrong('\ud55c'));
+			Assert.False(info.IsBiDiStrong('\uffff'));
+		}
+
 		/// <summary>
 		/// Holds the items it gets and answers them on another thread when told.
 		/// </summary>

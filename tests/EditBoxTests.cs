@@ -66,6 +66,12 @@ namespace Tests
 			Assert.Equal(s.RightToLeftRuns, back.RightToLeftRuns);
 			Assert.Equal(s.SpellingErrors, back.SpellingErrors);
 			Assert.Equal(c.Text, SegmentConverter.Segment2Content(back).Text);
+			// Converting leaves the content's own tags where they stand.
+			Segment two = sample();
+			two.AddTag(new ITag { Name = "b", Type = ITagType.Close, pos = 9 });
+			EditContent c2 = SegmentConverter.Segment2Content(two);
+			SegmentConverter.Content2Segment(c2);
+			Assert.Equal("Hello <b>big</b> world", c2.URDisplayText);
 
 			// Content and segment positions: the tag stands at 6, before "big".
 			Assert.Equal(6, SegmentConverter.ContentPos2TextPos(c, 7));

@@ -132,6 +132,11 @@ namespace Tests
 			Assert.True(XmlFilterConfiguration_v2.ExportConfiguration(c, exported));
 			XmlFilterConfiguration_v2 back = XmlFilterConfiguration_v2.LoadBuiltInConfigFile(exported);
 			Assert.Equal(norm(FullConfig), save(back));
+
+			// Every option marks a saved configuration as changed.
+			back.Dirty = false;
+			back.TreatNewLineAsSegmentBreak = !back.TreatNewLineAsSegmentBreak;
+			Assert.True(back.Dirty);
 		}
 
 		[Theory]

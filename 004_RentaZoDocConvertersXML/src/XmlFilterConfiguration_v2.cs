@@ -311,6 +311,8 @@ namespace RentaZo.DocConverters.XML
 			}
 			set
 			{				
+				if (treatNewLineAsSegmentBreak == value) return;
+				Dirty = true;
 				treatNewLineAsSegmentBreak = value;
 			}
 		}

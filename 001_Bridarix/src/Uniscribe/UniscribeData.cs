@@ -109,6 +109,7 @@ namespace Uniscribe {
                 attrs.AddRange(item.AttrList());
             }
 
+            foreach (Item item in _itemList) item.Dispose();
             _itemList.Clear();
             // The joined text already holds a placeholder per tag, and the tags keep the positions
             // stored in their items.
@@ -604,7 +605,7 @@ namespace Uniscribe {
             if (this._itemList.Count > 0) {
                 xpos = xpos < this._bounds.Left ? this._bounds.Left : xpos;
                 xpos = xpos >= this._bounds.Right ? this._bounds.Right - 1 : xpos;
-                ypos = ypos < this._bounds.Top ? this._bounds.Top - 1 : ypos;
+                ypos = ypos < this._bounds.Top ? this._bounds.Top : ypos;
                 ypos = ypos < 0 ? 0 : ypos;
                 Item last = this._VisualItem(this._itemList.Count - 1);
                 ypos = ypos >= last.Bottom ? last.Bottom - 1 : ypos;

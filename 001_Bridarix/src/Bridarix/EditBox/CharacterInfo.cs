@@ -25,7 +25,7 @@ namespace Bridarix.EditBox
 		/// Holds one bit per code unit, indexed by the char value. Every bit starts false, so any
 		/// code unit that no setRange call covers counts as not strong.
 		/// </summary>
-		private BitArray isStrongBidi = new BitArray(65535, false);
+		private BitArray isStrongBidi = new BitArray(65536, false);
 
 		/// <summary>
 		/// The constructor is private, so the table is built exactly once, for the shared Instance,
@@ -456,12 +456,8 @@ namespace Bridarix.EditBox
 			setRange(isStrongBidi, 0x3300, 0x3376, true);
 			setRange(isStrongBidi, 0x337b, 0x33dd, true);
 			setRange(isStrongBidi, 0x33e0, 0x33fe, true);
-			// Several of the following entries set only one code point, not a span. Each code
-			// point between such entries stays false unless another run covers it.
-			setRange(isStrongBidi, 0x3400, 0x3400, true);
-			setRange(isStrongBidi, 0x4db5, 0x4db5, true);
-			setRange(isStrongBidi, 0x4e00, 0x4e00, true);
-			setRange(isStrongBidi, 0x9fcb, 0x9fcb, true);
+			setRange(isStrongBidi, 0x3400, 0x4db5, true);
+			setRange(isStrongBidi, 0x4e00, 0x9fcb, true);
 			setRange(isStrongBidi, 0xa000, 0xa48c, true);
 			setRange(isStrongBidi, 0xa4d0, 0xa60c, true);
 			setRange(isStrongBidi, 0xa610, 0xa62b, true);
@@ -511,14 +507,13 @@ namespace Bridarix.EditBox
 			setRange(isStrongBidi, 0xabe6, 0xabe7, true);
 			setRange(isStrongBidi, 0xabe9, 0xabec, true);
 			setRange(isStrongBidi, 0xabf0, 0xabf9, true);
-			setRange(isStrongBidi, 0xac00, 0xac00, true);
-			setRange(isStrongBidi, 0xd7a3, 0xd7a3, true);
+			setRange(isStrongBidi, 0xac00, 0xd7a3, true);
 			setRange(isStrongBidi, 0xd7b0, 0xd7c6, true);
 			setRange(isStrongBidi, 0xd7cb, 0xd7fb, true);
 			setRange(isStrongBidi, 0xd800, 0xd800, true);
 			setRange(isStrongBidi, 0xdb7f, 0xdb80, true);
 			setRange(isStrongBidi, 0xdbff, 0xdc00, true);
-			setRange(isStrongBidi, 0xdfff, 0xe000, true);
+			setRange(isStrongBidi, 0xdfff, 0xf8ff, true);
 			// From here the runs move into the upper part of the code range. Every bound still has
 			// to stay inside the table's length.
 			setRange(isStrongBidi, 0xf8ff, 0xfa2d, true);

@@ -12,6 +12,7 @@ namespace Bridarix.EditBox
 		{
 			switch (what)
 			{
+				case Texts.URGeneral:				return "Edit";
 				case Texts.URType:					return "Type: \"{0}\"";
 				case Texts.URDelete:				return "Delete";
 				case Texts.URDeleteSelection:		return "Delete selection";

@@ -210,6 +210,7 @@ namespace RentaZo.Common.Application
 				{
 					string data = rk.GetValue ("AutoUpdateEnabled") as string;
 					retVal.AutoUpdateEnabled = (data == "true");
+					rk.Close ();
 				}
 			}
 			catch
@@ -230,6 +231,7 @@ namespace RentaZo.Common.Application
 				{
 					string data = rk.GetValue ("AutoUpdateAutoInstall") as string;
 					retVal.AutoUpdateAutoInstall = (data == "true");
+					rk.Close ();
 				}
 			}
 			catch
