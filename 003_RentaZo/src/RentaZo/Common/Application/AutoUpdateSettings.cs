@@ -39,7 +39,7 @@ namespace RentaZo.Common.Application
 			// Flags start false, so an omitted element reads as false, not as the field default.
 			bool autoUpdateEnabled = false;
 			bool autoUpdateAutoInstall = false; 
-			bool updateAvalibalbe = false;
+			bool updateAvailable = false;
 
 			Monitor.Enter (fileLockObject);
 			try
@@ -84,7 +84,7 @@ namespace RentaZo.Common.Application
 								else if (reader.Name == "UpdateAvailable")
 								{
 									if (getValue (reader) == "true")
-										updateAvalibalbe = true;
+										updateAvailable = true;
 								}
 								else
 									// unknown element name
@@ -123,7 +123,7 @@ namespace RentaZo.Common.Application
 
 					returnValues.AutoUpdateEnabled = autoUpdateEnabled;
 					returnValues.AutoUpdateAutoInstall = autoUpdateAutoInstall;
-					returnValues.UpdateAvailable = updateAvalibalbe;
+					returnValues.UpdateAvailable = updateAvailable;
 				}
 			}
 			finally
