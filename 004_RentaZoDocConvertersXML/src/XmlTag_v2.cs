@@ -318,48 +318,48 @@ namespace RentaZo.DocConverters.XML
 		/// </summary>
 		internal string GetInfo()
 		{
-			string abc = "";
+			string info = "";
 			if (inline)
 			{
-				abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevInline");
+				info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevInline");
 			}
 			else
 			{
-				abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevStruct");
+				info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevStruct");
 			}
 			if (nontrans)
 			{
-				abc += ";" + RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevNonTrans");
+				info += ";" + RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevNonTrans");
 			}
 			if (placeholder)
 			{
-				abc += ";" + RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevPlaceholder");
+				info += ";" + RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevPlaceholder");
 			}
 
-			abc += ";";
+			info += ";";
 			switch (wshandling)
 			{
 				case WSHandlingType.Inherit:
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevInherit");
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevInherit");
 					break;
 				case WSHandlingType.Normalize:
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevNormalize");
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevNormalize");
 					break;
 				case WSHandlingType.Preserve:
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevPreserve");
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevPreserve");
 					break;
 			}
 			if (isContextID)
 			{
-				abc += ";" + RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevContext");
+				info += ";" + RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevContext");
 			}
 
 			if (isComment)
 			{
-				abc += ";" + RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevComment");
+				info += ";" + RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevComment");
 			}
 
-			return abc;
+			return info;
 		}
 
 		internal string GetInfo(string attname)
@@ -541,7 +541,7 @@ namespace RentaZo.DocConverters.XML
             if (this.NonTranslated)
                 return this.NonTranslated;
 
-            List<string> names = new List<string>();
+            List<string> values = new List<string>();
             foreach (XmlAttribute_v2 a in attributes)
             {
                 bool same = false;
@@ -563,11 +563,11 @@ namespace RentaZo.DocConverters.XML
                 {
                     case AttributeNontranslatebleTypeForTag.NonTransIfNotSpecified:
                         // get all specified values
-                        names.Clear();
-                        names.AddRange(a.NonTransValues);
+                        values.Clear();
+                        values.AddRange(a.NonTransValues);
 
                         // check if found value among the specified
-                        foreach (string x in names)
+                        foreach (string x in values)
                             if (x == val) { same = true; break; }
 
                         // if not found among the specified... return true;
@@ -578,11 +578,11 @@ namespace RentaZo.DocConverters.XML
 
                     case AttributeNontranslatebleTypeForTag.NonTransIfSpecified:
                         // get all specified values
-                        names.Clear();
-                        names.AddRange(a.NonTransValues);
+                        values.Clear();
+                        values.AddRange(a.NonTransValues);
 
                         // check if found value among the specified
-                        foreach (string x in names)
+                        foreach (string x in values)
                             if (x == val) { same = true; break; }
 
                         // if found among the specified... return true;
