@@ -207,31 +207,31 @@ namespace RentaZo.DocConverters.XML
 		/// </summary>
 		internal string GetInfo()
 		{
-			string abc = "";
+			string info = "";
 			if (translatable == AttributeTranslatabilityType.yes)
 			{
-				abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevTranslatedAtt");
+				info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevTranslatedAtt");
 			}
 			if (required)
 			{
-				if (abc.Length != 0) abc += ";";
-				abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevRequired");
+				if (info.Length != 0) info += ";";
+				info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevRequired");
 			}
 			if (filtered)
 			{
-				if (abc.Length != 0) abc += ";";
-				abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevFiltered");
+				if (info.Length != 0) info += ";";
+				info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevFiltered");
 			}
 			
 			switch (nontranstype)
 			{
 				case AttributeNontranslatebleTypeForTag.NonTransIfNotSpecified:
-					if (abc.Length != 0) abc += ";";
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevListedTranslateAtt");
+					if (info.Length != 0) info += ";";
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevListedTranslateAtt");
 					break;
 				case AttributeNontranslatebleTypeForTag.NonTransIfSpecified:
-					if (abc.Length != 0) abc += ";";
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevListedNontranslateAtt");
+					if (info.Length != 0) info += ";";
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevListedNontranslateAtt");
 					break;
 				default:
 					break;
@@ -241,12 +241,12 @@ namespace RentaZo.DocConverters.XML
 			switch (context)
 			{
 				case AttributeContextCommentType.Content:
-					if (abc.Length != 0) abc += ";";
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevContextForChildren");
+					if (info.Length != 0) info += ";";
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevContextForChildren");
 					break;
 				case AttributeContextCommentType.ContentAndSibling:
-					if (abc.Length != 0) abc += ";";
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevContextForSibling");
+					if (info.Length != 0) info += ";";
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevContextForSibling");
 					break;
 				default: break;
 			}
@@ -254,17 +254,17 @@ namespace RentaZo.DocConverters.XML
 			switch (comment)
 			{
 				case AttributeContextCommentType.Content:
-					if (abc.Length != 0) abc += ";";
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevCommentForChildren");
+					if (info.Length != 0) info += ";";
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevCommentForChildren");
 					break;
 				case AttributeContextCommentType.ContentAndSibling:
-					if (abc.Length != 0) abc += ";";
-					abc += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevCommentForSibling");
+					if (info.Length != 0) info += ";";
+					info += RentaZoResourceManager.Instance.GetTrickyString("XmlFormatConfiguratorForm.AbrevCommentForSibling");
 					break;
 				default: break;
 			}
 
-			return abc;
+			return info;
 		}
 		#endregion
 
@@ -508,12 +508,12 @@ namespace RentaZo.DocConverters.XML
 			if (this.translatable == AttributeTranslatabilityType.TranslatableIfAttNameValuePresent)
             {
 
-				foreach (Attr xx in tag.Attributes)
+				foreach (Attr att in tag.Attributes)
 					foreach (TranslatabilityCondition x in translatabilityConditions)
 					{
-						if (x.attname == xx.Name || (handleNamesCaseInsensitive && x.attname.ToLower(CultureInfo.InvariantCulture) == xx.Name.ToLower(CultureInfo.InvariantCulture)))
+						if (x.attname == att.Name || (handleNamesCaseInsensitive && x.attname.ToLower(CultureInfo.InvariantCulture) == att.Name.ToLower(CultureInfo.InvariantCulture)))
 						{
-							if (x.attval == xx.Value)
+							if (x.attval == att.Value)
 							{
 								// found conditions...
 								// solved
@@ -532,11 +532,11 @@ namespace RentaZo.DocConverters.XML
 			if (this.translatable == AttributeTranslatabilityType.TranslatableIfAttNameValueNotPresent)
 			{
 
-				foreach (Attr xx in tag.Attributes)
+				foreach (Attr att in tag.Attributes)
 					foreach (TranslatabilityCondition x in translatabilityConditions)
 					{
-                        if (x.attname == xx.Name || (handleNamesCaseInsensitive && x.attname.ToLower(CultureInfo.InvariantCulture) == xx.Name.ToLower(CultureInfo.InvariantCulture)))
-                            if (x.attval == xx.Value)
+                        if (x.attname == att.Name || (handleNamesCaseInsensitive && x.attname.ToLower(CultureInfo.InvariantCulture) == att.Name.ToLower(CultureInfo.InvariantCulture)))
+                            if (x.attval == att.Value)
                                 // found conditions...
                                 // solved
                                 return false;
