@@ -57,16 +57,14 @@ namespace RentaZo.DocConverters.XML
     /// </summary>
     public int getEntity(string name)
     {
-      int cod = -1;
       for (int i = 0; i < entities.Count; ++i)
       {
         if (((XMLEntity)entities[i]).getName() == name)
         {
-          cod = ((XMLEntity)entities[i]).getCod();
-          return cod;
+          return ((XMLEntity)entities[i]).getCod();
         }
       }
-      return cod;
+      return -1;
     }
 
     public bool CheckConsistency()
