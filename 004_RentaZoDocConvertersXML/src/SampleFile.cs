@@ -192,7 +192,7 @@ namespace RentaZo.DocConverters.XML
 			return tag == null ? new List<string>() : tag.GetAttributeNames();
 		}
 
-		internal bool GetInlineHeuristiForTag(string tagname)
+		internal bool GetInlineHeuristicForTag(string tagname)
 		{
 			XmlTag_v2 tag = FindTag(tagname);
 			return tag != null && tag.Inline;

@@ -1285,7 +1285,7 @@ namespace RentaZo.DocConverters.XML
 		{
 			foreach (SampleFile sf in sampleFiles)
 			{
-				if (sf.GetInlineHeuristiForTag(tagname)) return true;
+				if (sf.GetInlineHeuristicForTag(tagname)) return true;
 			}
 			return false;
 		}
@@ -1478,14 +1478,14 @@ namespace RentaZo.DocConverters.XML
 			bool changed = false;
 			foreach (SampleFile sf in sampleFiles)
 			{
-				List<string> enttt = sf.GetEntities();
+				List<string> entityNames = sf.GetEntities();
 				foreach (XmlEntity_v2 e in handledEntities)
 				{
-					if (enttt.Contains(e.Name)) enttt.Remove(e.Name);
+					if (entityNames.Contains(e.Name)) entityNames.Remove(e.Name);
 				}
-				foreach (string ett in enttt)
+				foreach (string entityName in entityNames)
 				{
-					handledEntities.Add(new XmlEntity_v2(ett));
+					handledEntities.Add(new XmlEntity_v2(entityName));
 					changed = true;
 				}
 			}
@@ -1624,25 +1624,25 @@ namespace RentaZo.DocConverters.XML
 		internal List<XmlEntity_v2> GetInconsistentEntities()
 		{
 			List<XmlEntity_v2> ret = new List<XmlEntity_v2>();
-			List<int> scndw = new List<int>();
-			List<int> fstw = new List<int>();
+			List<int> repeatedCodes = new List<int>();
+			List<int> seenCodes = new List<int>();
 			
 			foreach (XmlEntity_v2 ent in handledEntities)
 			{
-				// The first Character entity with a code goes to fstw, and any later one records
-				// that code in scndw, so the second pass can also pick up the first holder.
-				if (!fstw.Contains(ent.Character) && ent.Type == EntityRepresentationType.Character)
+				// The first Character entity with a code goes to seenCodes, and any later one records
+				// that code in repeatedCodes, so the second pass can also pick up the first holder.
+				if (!seenCodes.Contains(ent.Character) && ent.Type == EntityRepresentationType.Character)
 				{
-					fstw.Add(ent.Character);
+					seenCodes.Add(ent.Character);
 				}
 				else if (ent.Type == EntityRepresentationType.Character)
 				{
-					scndw.Add(ent.Character);
+					repeatedCodes.Add(ent.Character);
 				}
 			}
 			foreach (XmlEntity_v2 ent in handledEntities)
 			{
-				if (scndw.Contains(ent.Character) && ent.Type == EntityRepresentationType.Character)
+				if (repeatedCodes.Contains(ent.Character) && ent.Type == EntityRepresentationType.Character)
 				{
 					XmlEntity_v2 ne = new XmlEntity_v2(ent.Name);
 					ne.Type = ent.Type;
