@@ -17,7 +17,7 @@ namespace Uniscribe
 	internal class Item : IDisposable, ICloneable
 	{
 		const int E_PENDING = unchecked((int)0x8000000A);
-		const int E_OUTOFMEMORY = unchecked((int)0x8007000E);
+		internal const int E_OUTOFMEMORY = unchecked((int)0x8007000E);
 
 		static int _lastID;
 

@@ -830,14 +830,14 @@ namespace Uniscribe {
             IntPtr hrect = Gdi32.CreateRectRgnIndirect(ref rc);
             Gdi32.SelectClipRgn(hdc, hrect);
             /* fill entire client area */
-            Gdi32.SetBkMode(hdc, 2);
+            Gdi32.SetBkMode(hdc, Gdi32.OPAQUE);
             // All backgrounds are painted before any text, so text lies on top of them.
             _PaintBackground(hdc, rect);
-            Gdi32.SetBkMode(hdc, 1);
+            Gdi32.SetBkMode(hdc, Gdi32.TRANSPARENT);
             _PaintForeground(hdc, rect);
 
-            Gdi32.ExtSelectClipRgn(hdc, hrect, 3);
-            Gdi32.SetBkMode(hdc, 1);
+            Gdi32.ExtSelectClipRgn(hdc, hrect, (int)Gdi32.CombineRgnStyles.RGN_XOR);
+            Gdi32.SetBkMode(hdc, Gdi32.TRANSPARENT);
 
             this._PaintForeground(hdc, rect);
 
@@ -895,7 +895,7 @@ namespace Uniscribe {
                 maxItems *= 2;
                 items = new ScriptItem[maxItems];
                 hr = UniScribe.ScriptItemize(input, input.Length, items.Length, ref this._sc, ref this._ss, items, ref numItems);
-            } while (hr == ((IntPtr)(-2147024882)));
+            } while (hr == (IntPtr)Item.E_OUTOFMEMORY);
             if (!hr.Equals((IntPtr)0)) return false;
 
             // Analyze things line Word, cursor movements, etc.
