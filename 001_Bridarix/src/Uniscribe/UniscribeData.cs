@@ -881,7 +881,7 @@ namespace Uniscribe {
         unsafe bool _BuildMergedItemList(string input, Attr[] attrList, InlineObject[] tags) {
             IntPtr hr;
             int numScripts = 0;
-            ScriptProperties** scriptProps = ((ScriptProperties**)((IntPtr)0));
+            ScriptProperties** scriptProps = null;
             // The script property table is indexed by eScript; the loops below read fComplex and
             // fNeedsWordBreaking from it.
             hr = UniScribe.ScriptGetProperties(&scriptProps, ref numScripts);
@@ -940,8 +940,8 @@ namespace Uniscribe {
             for (int i = 0; i < numItems; i++) {
                 int pos = items[i].iCharPos;
                 int len = items[i + 1].iCharPos - pos;
-                ScriptProperties* tprops = ((ScriptProperties*)((*(IntPtr*)(scriptProps + items[i].analysis.eScript))));
-                ScriptProperties* tnprops = ((ScriptProperties*)((*(IntPtr*)(scriptProps + items[i + 1].analysis.eScript))));
+                ScriptProperties* tprops = scriptProps[items[i].analysis.eScript];
+                ScriptProperties* tnprops = scriptProps[items[i + 1].analysis.eScript];
                 Regex hyphenSeeking = new Regex("[ \\p{P}]*-[0-9]");
                 for (int j = 0; j < len; j++) {
                     // logattr[pos + j] describes the character.
