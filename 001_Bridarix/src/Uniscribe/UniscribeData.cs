@@ -868,8 +868,8 @@ namespace Uniscribe {
                 for (i = 0; i < count; i++)
                     levels[i] = this._LogicalItem(start + i).BIDI;
                 int[] visualMap = new int[count];
-                IntPtr X = UniScribe.ScriptLayout(count, levels, visualMap, IntPtr.Zero);
-                if (X.Equals(IntPtr.Zero)) {
+                IntPtr hr = UniScribe.ScriptLayout(count, levels, visualMap, IntPtr.Zero);
+                if (hr.Equals(IntPtr.Zero)) {
                     return visualMap;
                 }
             }
@@ -1023,8 +1023,8 @@ namespace Uniscribe {
         private void _InitCtrlAnalysis() {
             string s = " ";
             ScriptItem[] ksItems = new ScriptItem[2];
-            uint ksItemsMax = 0;
-            UniScribe.ScriptItemize(s, s.Length, ksItems.Length, ref this._sc, ref this._ss, ksItems, ref ksItemsMax);
+            uint ksItemCount = 0;
+            UniScribe.ScriptItemize(s, s.Length, ksItems.Length, ref this._sc, ref this._ss, ksItems, ref ksItemCount);
             this._ctrlSA = ksItems[0].analysis;
         }
         private bool _UniscribeAnalyze(string input, Attr[] attrs, InlineObject[] tags) {
@@ -1140,7 +1140,7 @@ namespace Uniscribe {
                   - this may be the item just immediately after the end of the replaced area, but maybe not only that item.
                   - this is need to be checked item by item (item->scNo vs nextItem->scNo,
                          item->scNo vs script ID or overlapped style items), because displaced_main pos and the
-                         position where the next (endItem0 = tlst_u.items[endItem]) appears.
+                         position where the next (endItem0 = compositeData.items[endItem]) appears.
             */
             int start, end;
             // start and end are read before any Pos is shifted.
@@ -1241,23 +1241,23 @@ namespace Uniscribe {
             }
             byte BIDI = (byte)(RTL ? 1 : 0);
 
-            // tlst_u shares the font array and its items move into this list, so it is not
+            // compositeData shares the font array and its items move into this list, so it is not
             // disposed; its Dispose would release both.
-            UniscribeData tlst_u = new UniscribeData(newComposite, newPrefixSuffixAttrs.ToArray(), allTags.ToArray(), _uscFontList, BIDI, _options);
+            UniscribeData compositeData = new UniscribeData(newComposite, newPrefixSuffixAttrs.ToArray(), allTags.ToArray(), _uscFontList, BIDI, _options);
 
             // beware: the prefix & suffix (found) tags and attributes are needed only for prefix/suffix search
             // *these* tags and tokens does not got into Undo buffer.
-            List<Item> _newItems = new List<Item>();
+            List<Item> newItems = new List<Item>();
             // Clones are taken before _ReplaceItems shifts positions, so the undo record keeps
             // items relative to the start of the replaced region.
-            for (int i = 0; i < tlst_u._itemList.Count; i++) {
-                _newItems.Add((Item)tlst_u._LogicalItem(i).Clone());
+            for (int i = 0; i < compositeData._itemList.Count; i++) {
+                newItems.Add((Item)compositeData._LogicalItem(i).Clone());
             }
-            List<Item> oldItems = this._ReplaceItems(tlst_u._itemList, startItem, endItem, start + newSelPos);
+            List<Item> oldItems = this._ReplaceItems(compositeData._itemList, startItem, endItem, start + newSelPos);
 
             // InsPos() still gives the caret from before the edit, since _ReplaceItems does not
             // move the selection.
-            EditItem item = new EditItem(startItem, InsPos(), start + newSelPos, _newItems, oldItems);
+            EditItem item = new EditItem(startItem, InsPos(), start + newSelPos, newItems, oldItems);
             if(this.RaiseUndoRedoChanged != null) {
                 this.RaiseUndoRedoChanged(item);
             }
