@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 /// </summary>
 public struct ScriptState
 {
-	public ushort field1;
+	public ushort bits;
 	/// <summary>
 	/// Bits 0-4 hold the level, so only values 0-31 fit.
 	/// </summary>
@@ -15,11 +15,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getfield(field1, 0, 5);
+			return BitField.getfield(bits, 0, 5);
 		}
 		set
 		{
-			BitField.setfield(ref field1, 0, 5, value);
+			BitField.setfield(ref bits, 0, 5, value);
 		}
 	}
 
@@ -27,11 +27,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getbit(field1, 5);
+			return BitField.getbit(bits, 5);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 5, value);
+			BitField.setbit(ref bits, 5, value);
 		}
 	}
 
@@ -39,11 +39,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getbit(field1, 6);
+			return BitField.getbit(bits, 6);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 6, value);
+			BitField.setbit(ref bits, 6, value);
 		}
 	}
 
@@ -51,11 +51,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getbit(field1, 7);
+			return BitField.getbit(bits, 7);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 7, value);
+			BitField.setbit(ref bits, 7, value);
 		}
 	}
 
@@ -63,11 +63,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getbit(field1, 8);
+			return BitField.getbit(bits, 8);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 8, value);
+			BitField.setbit(ref bits, 8, value);
 		}
 	}
 
@@ -75,11 +75,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getbit(field1, 9);
+			return BitField.getbit(bits, 9);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 9, value);
+			BitField.setbit(ref bits, 9, value);
 		}
 	}
 
@@ -87,11 +87,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getbit(field1, 10);
+			return BitField.getbit(bits, 10);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 10, value);
+			BitField.setbit(ref bits, 10, value);
 		}
 	}
 
@@ -99,11 +99,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getbit(field1, 11);
+			return BitField.getbit(bits, 11);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 11, value);
+			BitField.setbit(ref bits, 11, value);
 		}
 	}
 
@@ -111,11 +111,11 @@ public struct ScriptState
 	{
 		get
 		{
-			return BitField.getbit(field1, 12);
+			return BitField.getbit(bits, 12);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 12, value);
+			BitField.setbit(ref bits, 12, value);
 		}
 	}
 }
@@ -132,7 +132,7 @@ public struct ScriptAnalysis
 	public const int SCRIPT_UNDEFINED					= 0;
 
 	// bit field -- 0x'EFG where E = eScript, F = fRTL, G = fLayoutRTL
-	public ushort field1;
+	public ushort bits;
 
 	public ScriptState state;
 
@@ -141,11 +141,11 @@ public struct ScriptAnalysis
 	{
 		get
 		{
-			return BitField.getfield(field1, 0, 10);
+			return BitField.getfield(bits, 0, 10);
 		}
 		set
 		{
-			BitField.setfield(ref field1, 0, 10, value);
+			BitField.setfield(ref bits, 0, 10, value);
 		}
 	}
 
@@ -154,11 +154,11 @@ public struct ScriptAnalysis
 	{
 		get
 		{
-			return BitField.getbit(field1, 10);
+			return BitField.getbit(bits, 10);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 10, value);
+			BitField.setbit(ref bits, 10, value);
 		}
 	}
 
@@ -167,11 +167,11 @@ public struct ScriptAnalysis
 	{
 		get
 		{
-			return BitField.getbit(field1, 11);
+			return BitField.getbit(bits, 11);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 11, value);
+			BitField.setbit(ref bits, 11, value);
 		}
 	}
 
@@ -180,11 +180,11 @@ public struct ScriptAnalysis
 	{
 		get
 		{
-			return BitField.getbit(field1, 12);
+			return BitField.getbit(bits, 12);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 12, value);
+			BitField.setbit(ref bits, 12, value);
 		}
 	}
 
@@ -193,11 +193,11 @@ public struct ScriptAnalysis
 	{
 		get
 		{
-			return BitField.getbit(field1, 13);
+			return BitField.getbit(bits, 13);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 13, value);
+			BitField.setbit(ref bits, 13, value);
 		}
 	}
 
@@ -206,11 +206,11 @@ public struct ScriptAnalysis
 	{
 		get
 		{
-			return BitField.getbit(field1, 14);
+			return BitField.getbit(bits, 14);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 14, value);
+			BitField.setbit(ref bits, 14, value);
 		}
 	}
 
@@ -219,11 +219,11 @@ public struct ScriptAnalysis
 	{
 		get
 		{
-			return BitField.getbit(field1, 15);
+			return BitField.getbit(bits, 15);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 15, value);
+			BitField.setbit(ref bits, 15, value);
 		}
 	}
 }
@@ -234,18 +234,18 @@ public struct ScriptAnalysis
 public struct ScriptVisAttr
 {
 	// bit field -- 0x'0000 where 0 = uJustification
-	public ushort field1;
+	public ushort bits;
 
 	// bit field -- lower 4 bits
 	public ushort uJustification
 	{
 		get
 		{
-			return BitField.getfield(field1, 0, 4);
+			return BitField.getfield(bits, 0, 4);
 		}
 		set
 		{
-			BitField.setfield(ref field1, 0, 4, value);
+			BitField.setfield(ref bits, 0, 4, value);
 		}
 	}
 
@@ -254,11 +254,11 @@ public struct ScriptVisAttr
 	{
 		get
 		{
-			return BitField.getbit(field1, 4);
+			return BitField.getbit(bits, 4);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 4, value);
+			BitField.setbit(ref bits, 4, value);
 		}
 	}
 
@@ -267,11 +267,11 @@ public struct ScriptVisAttr
 	{
 		get
 		{
-			return BitField.getbit(field1, 5);
+			return BitField.getbit(bits, 5);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 5, value);
+			BitField.setbit(ref bits, 5, value);
 		}
 	}
 
@@ -280,11 +280,11 @@ public struct ScriptVisAttr
 	{
 		get
 		{
-			return BitField.getbit(field1, 6);
+			return BitField.getbit(bits, 6);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 6, value);
+			BitField.setbit(ref bits, 6, value);
 		}
 	}
 }
@@ -295,18 +295,18 @@ public struct ScriptVisAttr
 public struct ScriptControl
 {
 	// bit field -- 0x'ABCDEEEE where A = fMergeNeutralItems, B = fLegacyBIDIClass, C = fNumericOverride, D = fNeutralOverride, E = uDefaultLanguage
-	public uint field1;
+	public uint bits;
 
 	// bit field -- lower 16 bits
 	public uint uDefaultLanguage
 	{
 		get
 		{
-			return BitField.getfield(field1, 0, 16);
+			return BitField.getfield(bits, 0, 16);
 		}
 		set
 		{
-			BitField.setfield(ref field1, 0, 16, value);
+			BitField.setfield(ref bits, 0, 16, value);
 		}
 	}
 
@@ -315,11 +315,11 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 16);
+			return BitField.getbit(bits, 16);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 16, value);
+			BitField.setbit(ref bits, 16, value);
 		}
 	}
 
@@ -328,11 +328,11 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 17);
+			return BitField.getbit(bits, 17);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 17, value);
+			BitField.setbit(ref bits, 17, value);
 		}
 	}
 
@@ -341,11 +341,11 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 18);
+			return BitField.getbit(bits, 18);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 18, value);
+			BitField.setbit(ref bits, 18, value);
 		}
 	}
 
@@ -354,11 +354,11 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 19);
+			return BitField.getbit(bits, 19);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 19, value);
+			BitField.setbit(ref bits, 19, value);
 		}
 	}
 
@@ -367,11 +367,11 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 20);
+			return BitField.getbit(bits, 20);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 20, value);
+			BitField.setbit(ref bits, 20, value);
 		}
 	}
 
@@ -380,11 +380,11 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 21);
+			return BitField.getbit(bits, 21);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 21, value);
+			BitField.setbit(ref bits, 21, value);
 		}
 	}
 
@@ -393,11 +393,11 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 22);
+			return BitField.getbit(bits, 22);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 22, value);
+			BitField.setbit(ref bits, 22, value);
 		}
 	}
 
@@ -406,11 +406,11 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 23);
+			return BitField.getbit(bits, 23);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 23, value);
+			BitField.setbit(ref bits, 23, value);
 		}
 	}
 
@@ -419,35 +419,35 @@ public struct ScriptControl
 	{
 		get
 		{
-			return BitField.getbit(field1, 24);
+			return BitField.getbit(bits, 24);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 24, value);
+			BitField.setbit(ref bits, 24, value);
 		}
 	}
 }
 
 /// <summary>
-/// Two 32-bit words: field1 holds the language, charset and the first flags, and field2 holds the
+/// Two 32-bit words: bits1 holds the language, charset and the first flags, and bits2 holds the
 /// rest.
 /// </summary>
 public struct ScriptProperties
 {
-	public uint field1;
+	public uint bits1;
 	
-	public uint field2;
+	public uint bits2;
 
 	// bit field -- lower 16 bits
 	public ushort langid
 	{
 		get
 		{
-			return (ushort)BitField.getfield(field1, 0, 16);
+			return (ushort)BitField.getfield(bits1, 0, 16);
 		}
 		set
 		{
-			BitField.setfield(ref field1, 0, 16, (uint)value);
+			BitField.setfield(ref bits1, 0, 16, (uint)value);
 		}
 	}
 
@@ -456,11 +456,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field1, 16);
+			return BitField.getbit(bits1, 16);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 16, value);
+			BitField.setbit(ref bits1, 16, value);
 		}
 	}
 
@@ -469,11 +469,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field1, 17);
+			return BitField.getbit(bits1, 17);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 17, value);
+			BitField.setbit(ref bits1, 17, value);
 		}
 	}
 
@@ -482,11 +482,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field1, 18);
+			return BitField.getbit(bits1, 18);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 18, value);
+			BitField.setbit(ref bits1, 18, value);
 		}
 	}
 
@@ -495,11 +495,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field1, 19);
+			return BitField.getbit(bits1, 19);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 19, value);
+			BitField.setbit(ref bits1, 19, value);
 		}
 	}
 
@@ -508,11 +508,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return (byte)BitField.getfield(field1, 20, 8);
+			return (byte)BitField.getfield(bits1, 20, 8);
 		}
 		set
 		{
-			BitField.setfield(ref field1, 20, 8, (uint)value);
+			BitField.setfield(ref bits1, 20, 8, (uint)value);
 		}
 	}
 
@@ -521,11 +521,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field1, 28);
+			return BitField.getbit(bits1, 28);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 28, value);
+			BitField.setbit(ref bits1, 28, value);
 		}
 	}
 
@@ -534,11 +534,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field1, 29);
+			return BitField.getbit(bits1, 29);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 29, value);
+			BitField.setbit(ref bits1, 29, value);
 		}
 	}
 
@@ -547,11 +547,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field1, 30);
+			return BitField.getbit(bits1, 30);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 30, value);
+			BitField.setbit(ref bits1, 30, value);
 		}
 	}
 
@@ -560,11 +560,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field1, 31);
+			return BitField.getbit(bits1, 31);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 31, value);
+			BitField.setbit(ref bits1, 31, value);
 		}
 	}
 
@@ -573,11 +573,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field2, 0);
+			return BitField.getbit(bits2, 0);
 		}
 		set
 		{
-			BitField.setbit(ref field2, 0, value);
+			BitField.setbit(ref bits2, 0, value);
 		}
 	}
 
@@ -586,11 +586,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field2, 1);
+			return BitField.getbit(bits2, 1);
 		}
 		set
 		{
-			BitField.setbit(ref field2, 1, value);
+			BitField.setbit(ref bits2, 1, value);
 		}
 	}
 
@@ -599,11 +599,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field2, 2);
+			return BitField.getbit(bits2, 2);
 		}
 		set
 		{
-			BitField.setbit(ref field2, 2, value);
+			BitField.setbit(ref bits2, 2, value);
 		}
 	}
 
@@ -612,11 +612,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field2, 3);
+			return BitField.getbit(bits2, 3);
 		}
 		set
 		{
-			BitField.setbit(ref field2, 3, value);
+			BitField.setbit(ref bits2, 3, value);
 		}
 	}
 	
@@ -625,11 +625,11 @@ public struct ScriptProperties
 	{
 		get
 		{
-			return BitField.getbit(field2, 4);
+			return BitField.getbit(bits2, 4);
 		}
 		set
 		{
-			BitField.setbit(ref field2, 4, value);
+			BitField.setbit(ref bits2, 4, value);
 		}
 	}
 }
@@ -640,18 +640,18 @@ public struct ScriptProperties
 public struct ScriptLogAttr
 {
 	// bit field -- 0xFEDCB where B = fSoftBreak, C = fWhiteSpace, D = fCharStop, E = fWordStop, F = fInvalid
-	public byte field1;
+	public byte bits;
 
 	// bit field -- bit 0
 	public bool fSoftBreak
 	{
 		get
 		{
-			return BitField.getbit(field1, 0);
+			return BitField.getbit(bits, 0);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 0, value);
+			BitField.setbit(ref bits, 0, value);
 		}
 	}
 
@@ -660,11 +660,11 @@ public struct ScriptLogAttr
 	{
 		get
 		{
-			return BitField.getbit(field1, 1);
+			return BitField.getbit(bits, 1);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 1, value);
+			BitField.setbit(ref bits, 1, value);
 		}
 	}
 
@@ -673,11 +673,11 @@ public struct ScriptLogAttr
 	{
 		get
 		{
-			return BitField.getbit(field1, 2);
+			return BitField.getbit(bits, 2);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 2, value);
+			BitField.setbit(ref bits, 2, value);
 		}
 	}
 
@@ -686,11 +686,11 @@ public struct ScriptLogAttr
 	{
 		get
 		{
-			return BitField.getbit(field1, 3);
+			return BitField.getbit(bits, 3);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 3, value);
+			BitField.setbit(ref bits, 3, value);
 		}
 	}
 
@@ -699,11 +699,11 @@ public struct ScriptLogAttr
 	{
 		get
 		{
-			return BitField.getbit(field1, 4);
+			return BitField.getbit(bits, 4);
 		}
 		set
 		{
-			BitField.setbit(ref field1, 4, value);
+			BitField.setbit(ref bits, 4, value);
 		}
 	}
 }

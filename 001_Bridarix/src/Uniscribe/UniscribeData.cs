@@ -44,11 +44,11 @@ namespace Uniscribe {
 
             // An odd embedding level means a right-to-left paragraph.
             _gRTL = (BIDI % 2) == 1;
-            _ss.field1 = 0;
+            _ss.bits = 0;
             _ss.uBIDILevel = BIDI;
             _ss.fArabicNumContext = _gRTL;
             _ss.fDisplayZWG = true;
-            _sc.field1 = 0;
+            _sc.bits = 0;
             // The control analysis uses the script state just set, so it must follow those
             // assignments.
             _InitCtrlAnalysis();
