@@ -91,6 +91,6 @@ public class BitField
 		field = (byte) ((byte) (field << 8-len) >> (8-from-len));
 
 		byte mask = (byte) ~((byte) (((byte) (byte.MaxValue << 8-len)) >> (8-from-len)));
-		v = (byte)((int)(v & mask) | (int)field);
+		v = (byte)((v & mask) | field);
 	}
 }

@@ -447,7 +447,7 @@ public struct ScriptProperties
 		}
 		set
 		{
-			BitField.setfield(ref bits1, 0, 16, (uint)value);
+			BitField.setfield(ref bits1, 0, 16, value);
 		}
 	}
 
@@ -512,7 +512,7 @@ public struct ScriptProperties
 		}
 		set
 		{
-			BitField.setfield(ref bits1, 20, 8, (uint)value);
+			BitField.setfield(ref bits1, 20, 8, value);
 		}
 	}
 
