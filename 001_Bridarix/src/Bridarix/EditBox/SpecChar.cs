@@ -18,11 +18,11 @@ namespace Bridarix.EditBox
 			testOnly = false;
 		}
 
-		public SpecChar(Keys keys_, char c_, bool t_)
+		public SpecChar(Keys keys_, char c_, bool testOnly_)
 		{
 			keys = keys_;
 			c = c_;
-			testOnly = t_;
+			testOnly = testOnly_;
 		}
 	}
 }
