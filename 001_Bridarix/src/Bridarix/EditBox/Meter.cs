@@ -60,13 +60,7 @@ namespace Bridarix.EditBox
 			res.average = res.total/res.count;
 			return res;
 #else
-            MeasurementResult measurementResult = default(MeasurementResult);
-            measurementResult.count = 0;
-            measurementResult.maximum = 0;
-            measurementResult.minimum = 0;
-            measurementResult.total = 0;
-            measurementResult.average = 0;
-			return measurementResult;
+			return default(MeasurementResult);
 #endif
 		}
 	}
