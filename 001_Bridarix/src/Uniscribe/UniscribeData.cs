@@ -936,7 +936,7 @@ namespace Uniscribe {
                     if (input[pos + j] == '\ufffc') logattr[pos + j].fWordStop = true;
                 }
             }
-            int numItemsFinal = 0;
+            int itemPos = 0;
             for (int i = 0; i < numItems; i++) {
                 int pos = items[i].iCharPos;
                 int len = items[i + 1].iCharPos - pos;
@@ -988,7 +988,7 @@ namespace Uniscribe {
                                 // fH7 forces level 1 on the item and records RTL on the item's
                                 // first character.
                                 if (attrList[attrIdx].fH7) {
-                                    attrList[numItemsFinal].fRTL = true;
+                                    attrList[itemPos].fRTL = true;
                                     sca.state.uBIDILevel = 1;
                                     sca.fRTL = (sca.state.uBIDILevel % 2) == 1;
                                     sca.fLayoutRTL = (sca.state.uBIDILevel % 2) == 1;
@@ -997,7 +997,7 @@ namespace Uniscribe {
                                     // direction: RTL gives level 1, otherwise level 2 in an RTL
                                     // paragraph or 0 in an LTR one; both even levels run left to
                                     // right.
-                                    sca.state.uBIDILevel = attrList[numItemsFinal].fRTL ? (ushort)(1) : (ushort)(this.RTL ? 2 : 0);
+                                    sca.state.uBIDILevel = attrList[itemPos].fRTL ? (ushort)(1) : (ushort)(this.RTL ? 2 : 0);
                                     sca.fRTL = (sca.state.uBIDILevel % 2) == 1;
                                     sca.fLayoutRTL = (sca.state.uBIDILevel % 2) == 1;
                                 }
@@ -1006,12 +1006,12 @@ namespace Uniscribe {
                         
                         // Create a new Item with the attributes of the current
                         // run. i.e. analysis, state, position.
-                        Item newItem = new Item(numItemsFinal, input.Substring(numItemsFinal,
-                                        attrIdx - numItemsFinal + 1), sca, attrList, logattr, tags);
+                        Item newItem = new Item(itemPos, input.Substring(itemPos,
+                                        attrIdx - itemPos + 1), sca, attrList, logattr, tags);
                         this._itemList.Add(newItem);
                         // The next item starts right after this one, so items are contiguous and
                         // cover the whole input.
-                        numItemsFinal = attrIdx + 1;
+                        itemPos = attrIdx + 1;
                     }
                 }
             }
