@@ -896,7 +896,7 @@ namespace Uniscribe {
                 items = new ScriptItem[maxItems];
                 hr = UniScribe.ScriptItemize(input, input.Length, items.Length, ref this._sc, ref this._ss, items, ref numItems);
             } while (hr == (IntPtr)Item.E_OUTOFMEMORY);
-            if (!hr.Equals((IntPtr)0)) return false;
+            if (!hr.Equals(IntPtr.Zero)) return false;
 
             // Analyze things line Word, cursor movements, etc.
             ScriptLogAttr[] logattr = new ScriptLogAttr[input.Length];
